@@ -1,0 +1,10 @@
+namespace Valrivan.ZenlaLia.Controls
+{
+    public enum ClippedType
+    {
+        /// <summary>
+        /// Name used as it stands.
+        /// </summary>
+        Eclipse,
+    }
+}
