@@ -8,15 +8,13 @@ namespace Valrivan.ZenlaLia.Utils.Helpers
     {
         /// <summary>
         /// Decrypts downloaded data. Scheme (the producer of the data must match it):
-        /// AES-256-CBC with PKCS7 padding; the key is the UTF-8 bytes of <paramref name="key"/>,
-        /// zero-padded or truncated to 32 bytes; the IV is the first 16 bytes of that key.
+        /// AES-CBC with PKCS7 padding; the key is the UTF-8 bytes of <paramref name="key"/>
+        /// (16, 24 or 32 bytes: AES-128, -192 or -256); the IV is the first 16 bytes of that key.
         /// The data is the bare ciphertext (no IV or header).
         /// </summary>
         public static byte[] AesDecrypt(byte[] data, string key)
         {
-            var keyBytes = new byte[32];
-            var given = Encoding.UTF8.GetBytes(key ?? string.Empty);
-            Array.Copy(given, keyBytes, Math.Min(given.Length, keyBytes.Length));
+            var keyBytes = Encoding.UTF8.GetBytes(key);
             var iv = new byte[16];
             Array.Copy(keyBytes, iv, iv.Length);
 
