@@ -3,7 +3,6 @@ using Valrivan.ZenlaLia.DM_Lite.Providers;
 using Valrivan.ZenlaLia.DM_Lite.Services;
 using Valrivan.ZenlaLia.DM_Lite.Views;
 using Valrivan.ZenlaLia.Utils.CefGlue;
-using Valrivan.ZenlaLia.Utils.Extension;
 using Valrivan.ZenlaLia.Utils.Helpers;
 using log4net.Config;
 using System;
@@ -133,7 +132,7 @@ namespace Valrivan.ZenlaLia.DM_Lite
             {
                 try
                 {
-                    if (createdNew && splashResult.ResultType != SplashResultType.OK)
+                    if (createdNew && splashResult.ResultType != SplashResultType.Success)
                     {
                         _logger.Log.ErrorFormat("splashResult: {0}", splashResult.ResultType);
                         MessageBox.Show("初始化程序出错，未能启动程序。", "初始化错误", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -272,7 +271,7 @@ namespace Valrivan.ZenlaLia.DM_Lite
                     case ProxyType.Http:
                         simpleCefAppArgs.CefProxyInfo = new CefProxyInfo(CefProxyType.Http, proxyInfo.Address, (uint?)proxyInfo.Port);
                         break;
-                    case ProxyType.Sock4Or5:
+                    case ProxyType.Socks5:
                         simpleCefAppArgs.CefProxyInfo = new CefProxyInfo(CefProxyType.Socks5, proxyInfo.Address, (uint?)proxyInfo.Port);
                         break;
                 }

@@ -1,7 +1,6 @@
 using Valrivan.ZenlaLia.DM_Lite.Models;
 using Valrivan.ZenlaLia.DM_Lite.Models.DTO;
 using Valrivan.ZenlaLia.DM_Lite.Providers;
-using Valrivan.ZenlaLia.DM_Lite.Utility;
 using Valrivan.ZenlaLia.Utils.Helpers;
 using log4net;
 using log4net.Appender;
@@ -22,7 +21,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
 {
     public class HttpService
     {
-        private readonly string _errorUrlHost = "http://api.errorlog.example";
+        private readonly string _errorUrlHost = string.IsNullOrWhiteSpace(System.Configuration.ConfigurationManager.AppSettings[AppSettingKeys.ApiBaseUrl]) ? "http://api.errorlog.example" : System.Configuration.ConfigurationManager.AppSettings[AppSettingKeys.ApiBaseUrl].TrimEnd('/');
         private readonly LoggerAdapter _logger = new LoggerAdapter(LogManager.GetLogger(typeof(HttpService)));
         private readonly ConcurrentDictionary<string, ErrorLogDTO> _pendingErrors = new ConcurrentDictionary<string, ErrorLogDTO>();
         private readonly MemoryCacheService _memoryCacheService = MemoryCacheService.Instance;
@@ -89,14 +88,14 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                 _logger.Log.InfoFormat("HttpService proxy type: {0}", proxyInfo.ProxyType);
                 switch (proxyInfo.ProxyType)
                 {
-                    case ProxyType.NONE:
+                    case ProxyType.None:
                         config = new CurlHttpConfig();
                         break;
-                    case ProxyType.HTTP:
+                    case ProxyType.Http:
                         config = new CurlHttpConfig(CurlHttpProxyType.HTTP, proxyInfo.Address, port,
                             proxyInfo.UserName, proxyInfo.Password);
                         break;
-                    case ProxyType.SOCKS5:
+                    case ProxyType.Socks5:
                         config = new CurlHttpConfig(CurlHttpProxyType.SOCKS5, proxyInfo.Address, port,
                             proxyInfo.UserName, proxyInfo.Password);
                         break;
@@ -186,7 +185,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
         {
             var proxyInfo = UserSettingsService.Instance.UserSettings.ProxyInfo;
             var proxyType = proxyInfo.ProxyType;
-            if (proxyType == ProxyType.NONE)
+            if (proxyType == ProxyType.None)
             {
                 return GetBytesFromGzipUrlWithoutProxy(jsonGzipUrl);
             }

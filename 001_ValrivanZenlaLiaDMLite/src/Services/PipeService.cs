@@ -104,11 +104,11 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                 {
                     switch (ipcMessage.MessageType)
                     {
-                        case IPCMessageType.UpdateChecked:
+                        case IPCMessageType.None:
                             break;
-                        case IPCMessageType.UpdateAvailable:
+                        case IPCMessageType.NeedUpdate:
                             {
-                                // Once the user turns the update down, later UpdateAvailable
+                                // Once the user turns the update down, later NeedUpdate
                                 // messages are ignored until this cache entry is removed.
                                 if (true.Equals(_memoryCacheService.ReadSetting(MemoryCacheService.IgnoreUpdateKey))) return;
                                 if (MessageBoxResult.Yes == MessageBox.Show(Application.Current.MainWindow, "检查到有新版本，您想现在应用更新么？", "检查更新", MessageBoxButton.YesNo, MessageBoxImage.Question))
@@ -121,10 +121,10 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                                 }
                                 break;
                             }
-                        case IPCMessageType.UpdateNeedRestart:
+                        case IPCMessageType.RestartApp:
                             _appService.RestartApp();
                             break;
-                        case IPCMessageType.UpdateNeedUpdaterRestart:
+                        case IPCMessageType.ForceUpdate:
                             {
                                 // An OK-only box always returns OK, so closing it always leads to
                                 // the restart.
@@ -134,7 +134,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                                 }
                                 break;
                             }
-                        case IPCMessageType.Shutdown:
+                        case IPCMessageType.CloseApp:
                             {
                                 _appService.ShutdownApp();
                                 break;

@@ -110,7 +110,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                 _logger.LogMethodEnter();
 
                 // Order matters: user settings come before HttpService and the updater, which read
-                // them. Any exception stops the remaining steps and marks the result as Error.
+                // them. Any exception stops the remaining steps and marks the result as Failed.
                 _splashWindow.AddMessage("加载本地缓存...");
                 LocalStorageService.Instance.Initialize();
                 _logger.Log.Info("LocalStorageService Initialize completed");
@@ -170,7 +170,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
             }
             catch (Exception ex)
             {
-                _splashResult.ResultType = SplashResultType.Error;
+                _splashResult.ResultType = SplashResultType.Failed;
                 _logger.LogMethodException(ex);
             }
             finally

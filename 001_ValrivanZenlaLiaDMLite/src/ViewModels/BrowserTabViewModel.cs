@@ -11,11 +11,9 @@ using Valrivan.ZenlaLia.DM_Lite.Models;
 using Valrivan.ZenlaLia.DM_Lite.Models.DTO;
 
 using Valrivan.ZenlaLia.DM_Lite.Models.Messages;
-using Valrivan.ZenlaLia.DM_Lite.Properties;
 using Valrivan.ZenlaLia.DM_Lite.Providers;
 using Valrivan.ZenlaLia.DM_Lite.Services;
 
-using Valrivan.ZenlaLia.Models;
 using Valrivan.ZenlaLia.Utils.Extensions;
 using Valrivan.ZenlaLia.Utils.Net;
 using GalaSoft.MvvmLight;

@@ -30,7 +30,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
         private readonly HttpService _httpService = HttpService.Instance;
         private readonly Dictionary<string, ProxyType> _proxyTypeDict = new Dictionary<string, ProxyType>
             {
-                { "不使用代理", ProxyType.Direct},
+                { "不使用代理", ProxyType.None},
                 { "HTTP代理", ProxyType.Http },
                 { "SOCKS5代理", ProxyType.Socks5 }
             };
@@ -212,7 +212,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
         }
 
         /// <summary>
-        /// Tests run only for Http and Socks5; Direct does nothing and leaves TestResult unchanged.
+        /// Tests run only for Http and Socks5; None does nothing and leaves TestResult unchanged.
         /// </summary>
         private void Test(PasswordBox pwdWrapper)
         {

@@ -2,7 +2,6 @@ using Valrivan.ZenlaLia.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using Valrivan.ZenlaLia.DM_Lite.ViewModels;
-using Valrivan.ZenlaLia.DM_Lite.Utils;
 
 namespace Valrivan.ZenlaLia.DM_Lite.Views
 {
