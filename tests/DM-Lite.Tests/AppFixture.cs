@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using log4net.Config;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Valrivan.ZenlaLia.DM_Lite;
+using Valrivan.ZenlaLia.DM_Lite.Models;
+using Valrivan.ZenlaLia.DM_Lite.Models.DTO;
+using Valrivan.ZenlaLia.DM_Lite.Services;
+using Valrivan.ZenlaLia.DM_Lite.Views;
+using Xunit;
+
+// The services are process-wide singletons.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DMLite.Tests
+{
+    /// <summary>
+    /// Starts the app once for every test class in the "app" collection, as EntryPoint does before
+    /// its splash: log4net, the app settings cached by LogAppInfo, then SplashService with a
+    /// recording splash. AppData (XDG_CONFIG_HOME under Mono) is a fresh folder, so a run touches
+    /// no user's files and starts from an empty store and database.
+    /// </summary>
+    public class AppFixture : ISplashWindow, IDisposable
+    {
+        public readonly List<string> Messages = new List<string>();
+        public readonly SplashResult Result = new SplashResult();
+        public int Progress, Completions, LocalPort;
+        public string UserAgent;
+        private readonly string _appData = Path.Combine(Path.GetTempPath(), "dmlite-tests-" + Guid.NewGuid().ToString("N"));
+
+        public AppFixture()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _appData);
+            XmlConfigurator.Configure();
+            typeof(EntryPoint).GetMethod("LogAppInfo", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            using (var done = new ManualResetEvent(false))
+            {
+                SplashService.Instance.Initialize(done, this, Result);
+                done.WaitOne(TimeSpan.FromSeconds(60));
+            }
+            // Kept from the start: a later UserSettingsService.Initialize picks a new port.
+            LocalPort = UserSettingsService.Instance.UserSettings.LocalPort;
+            UserAgent = UserSettingsService.Instance.UserSettings.UserAgent;
+        }
+
+        public void Dispose() { Directory.Delete(_appData, true); }
+
+        public void AddMessage(string message) { lock (Messages) Messages.Add(message); }
+        public void ReportProgress() { Interlocked.Increment(ref Progress); }
+        public void LoadComplete() { Interlocked.Increment(ref Completions); }
+        public void DoCustomAction(Action action) { action(); }
+
+        /// <summary>
+        /// Posts an action to the local web host as the page does: a base64 JSON HttpLocalRequest
+        /// whose data is the JSON of <paramref name="data"/>; returns the HttpLocalResponse.
+        /// </summary>
+        public JObject Post(string action, object data, string userAgent = null)
+        {
+            var request = JsonConvert.SerializeObject(new HttpLocalRequest { Action = action, Data = JsonConvert.SerializeObject(data) });
+            using (var client = new WebClient { Proxy = null, Encoding = Encoding.UTF8 })
+            {
+                client.Headers[HttpRequestHeader.UserAgent] = userAgent ?? UserAgent;
+                var body = Convert.ToBase64String(Encoding.UTF8.GetBytes(request));
+                return JObject.Parse(client.UploadString(string.Format("http://localhost:{0}/", LocalPort), body));
+            }
+        }
+    }
+
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+}
