@@ -10,9 +10,11 @@ using GalaSoft.MvvmLight.Messaging;
 using Valrivan.ZenlaLia.Controls;
 using Valrivan.ZenlaLia.DM_Lite.Controls;
 using Valrivan.ZenlaLia.DM_Lite.Models;
+using Valrivan.ZenlaLia.DM_Lite.Models.DTO;
 using Valrivan.ZenlaLia.DM_Lite.Models.Messages;
 using Valrivan.ZenlaLia.DM_Lite.Providers;
 using Valrivan.ZenlaLia.DM_Lite.Services;
+using Valrivan.ZenlaLia.DM_Lite.ViewModels;
 using Valrivan.ZenlaLia.DM_Lite.Views;
 using Valrivan.ZenlaLia.Utils;
 using Valrivan.ZenlaLia.Utils.CefGlue;
@@ -65,6 +67,7 @@ namespace DM_Lite
             // Registrations are tied to this instance; nothing here unregisters them, so the
             // window keeps receiving messages for its whole life.
             Messenger.Default.Register<InitAppSingleContentMessage>(this, HandleInitAppSingleContentMessage);
+            Messenger.Default.Register<InitAppConfigMessage>(this, HandleInitAppConfigMessage);
             Messenger.Default.Register<LogoutMessage>(this, HandleLogout);
             Messenger.Default.Register<ActiveWindowMessage>(this, HandleActiveMain);
         }
@@ -466,6 +469,11 @@ namespace DM_Lite
             InitAppSingleContent(url);
         }
 
+        private void HandleInitAppConfigMessage(InitAppConfigMessage message)
+        {
+            InitAppContent(message.InitConfig);
+        }
+
         /// <summary>
         /// Logout resets to the start page only after cookies are cleared; on failure the current
         /// view is kept and the user is asked to retry.
@@ -573,6 +581,19 @@ namespace DM_Lite
                 tabBrowser.CleanUp();
                 tabBrowser = null;
             }
+
+            // A tab view cleans up its browsers when its data context is cleared.
+            var tabView = Browser_TabView_Host.Content as BrowserTabView;
+            if (tabView != null)
+            {
+                var tabViewModel = tabView.DataContext as BrowserTabViewModel;
+                tabView.DataContext = null;
+                Messenger.Default.Unregister(tabView);
+                if (tabViewModel != null)
+                {
+                    tabViewModel.Cleanup();
+                }
+            }
         }
 
         void CleanUp()
@@ -597,6 +618,21 @@ namespace DM_Lite
             Browser_TabView_Host.Content = browser;
 
             // The start-page browser is hidden but kept alive, so logout can switch back to it.
+            ShowPreloading(false);
+        }
+
+        /// <summary>
+        /// Multi-tab content replaces the tab browser the same way. The view is made before its view
+        /// model, which announces its first tabs while it is built.
+        /// </summary>
+        void InitAppContent(InitConfig initConfig)
+        {
+            CleanUpBrowserTab();
+            var tabView = new BrowserTabView();
+            tabView.DataContext = new BrowserTabViewModel(initConfig);
+
+            Browser_TabView_Host.Content = tabView;
+
             ShowPreloading(false);
         }
         #endregion

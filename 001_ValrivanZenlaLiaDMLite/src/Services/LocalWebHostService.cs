@@ -35,7 +35,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
 
         private readonly LoggerAdapter _logger = new LoggerAdapter(LogManager.GetLogger(typeof(LocalWebHostService)));
 
-        private readonly IDictionary<string, Func<string, HttpLocalResponse>> _requestHandleDict = new ConcurrentDictionary<string, Func<string, HttpLocalResponse>>();
+        internal readonly IDictionary<string, Func<string, HttpLocalResponse>> _requestHandleDict = new ConcurrentDictionary<string, Func<string, HttpLocalResponse>>();
 
         private readonly int _knownIssueCode = -1;
 
@@ -467,7 +467,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
 
                     var json = IOHelper.DecompressGzFile(bytes2);
                     var jsonArray = JsonConvert.DeserializeObject<IEnumerable<Dictionary<string, object>>>(json);
-                    var executeResult = _databaseService.InsertOrReplaceDatas(requestBody.TableInfo, jsonArray);
+                    var executeResult = _databaseService.InsertOrReplaceDatasInternal(requestBody.TableInfo, jsonArray);
 
                     return executeResult;
                 }).ToList();
