@@ -60,7 +60,15 @@ namespace Valrivan.ZenlaLia.DM_Lite.Controls
             set { SetValue(TitleProperty, value); }
         }
 
-        public string BrowserId { get; set; }
+        // A dependency property so that a tab's template can bind it; the value is also kept in a
+        // field because message handlers read it off the UI thread.
+        public static readonly DependencyProperty BrowserIdProperty = DependencyProperty.Register(
+            "BrowserId", typeof(string), typeof(EnhancedCefBrowser),
+            new PropertyMetadata(null, (d, e) => ((EnhancedCefBrowser)d)._browserId = (string)e.NewValue));
+
+        private string _browserId;
+
+        public string BrowserId { get { return _browserId; } set { SetValue(BrowserIdProperty, value); } }
 
         // Using a DependencyProperty as the backing store for ZoomLevel.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty ZoomLevelProperty = DependencyProperty.Register(

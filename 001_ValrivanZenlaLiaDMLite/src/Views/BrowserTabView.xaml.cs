@@ -168,7 +168,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Views
             var browser = sender as EnhancedCefBrowser;
             if (browser != null)
             {
-                var isVisible = Visibility.Visible.Equals(e.NewValue);
+                var isVisible = true.Equals(e.NewValue);
                 var jsScript = JsFuncGeneratorService.Instance.GetSetTabActive(isVisible);
                 browser.ExecuteJavaScript(jsScript);
             }
