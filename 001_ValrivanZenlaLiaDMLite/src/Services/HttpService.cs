@@ -254,18 +254,15 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                 {
                     _logger.Log.Warn("Can't find accessToken");
                     LoginToErrorService();
-                    return;
                 }
-
-                if (!_httpToken.ExpiresAt.HasValue || _httpToken.ExpiresAt.Value <= DateTime.Now.AddDays(-1))
+                else if (!_httpToken.ExpiresAt.HasValue || _httpToken.ExpiresAt.Value <= DateTime.Now.AddDays(-1))
                 {
                     _logger.Log.Warn("Token is Expires!");
                     _logger.Log.WarnFormat("ExpiresAt: {0}, currnetTime: {1}", _httpToken.ExpiresAt,
                         DateTime.Now.AddDays(-1));
                     LoginToErrorService();
-                    return;
                 }
-                
+                // After a fresh login the errors taken above are still published, not dropped.
 
                 foreach (var item in pendingErrors)
                 {

@@ -39,8 +39,10 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
         public ProxySettingsViewModel()
         {
             //给command属性赋值
-            TestCommand = new RelayCommand<PasswordBox>(Test);
-            SaveCommand = new RelayCommand<PasswordBox>(Save);
+            // The PasswordBox comes as object and is read in its own methods, so the view model and
+            // the test path also run where WPF is absent (a null box keeps the password).
+            TestCommand = new RelayCommand<object>(Test);
+            SaveCommand = new RelayCommand<object>(p => Save((PasswordBox)p));
             CancelCommand = new RelayCommand(Cancel);
             ProxyTypeChangedCommand = new RelayCommand(ProxyTypeChanged);
             // Works on a clone so Test and Cancel never alter the stored settings until Save
@@ -214,12 +216,12 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
         /// <summary>
         /// Tests run only for Http and Socks5; None does nothing and leaves TestResult unchanged.
         /// </summary>
-        private void Test(PasswordBox pwdWrapper)
+        private void Test(object pwdWrapper)
         {
             _logger.LogMethodEnter();
-            if (!"********".Equals(pwdWrapper.Password) && !string.IsNullOrWhiteSpace(pwdWrapper.Password))
+            if (pwdWrapper != null)
             {
-                ProxyInfo.Password = pwdWrapper.SecurePassword;
+                TakePassword(pwdWrapper);
             }
             if (ProxyInfo.ProxyType == ProxyType.Http || ProxyInfo.ProxyType == ProxyType.Socks5)
             {
@@ -263,6 +265,20 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
             }
         }
 
+        private void TakePassword(object pwdWrapper)
+        {
+            var passwordBox = (PasswordBox)pwdWrapper;
+            if (!"********".Equals(passwordBox.Password) && !string.IsNullOrWhiteSpace(passwordBox.Password))
+            {
+                ProxyInfo.Password = passwordBox.SecurePassword;
+            }
+        }
+
+        private void ShowTestMessage(string validateMsg)
+        {
+            MessageBox.Show(validateMsg, "代理测试", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+        }
+
         /// <summary>
         /// Switching type discards address, port and credentials, keeping only the new type.
         /// </summary>
@@ -288,7 +304,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
             if (!string.IsNullOrWhiteSpace(validateMsg))
             {
                 _logger.Log.Info(validateMsg);
-                MessageBox.Show(validateMsg, "代理测试", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                ShowTestMessage(validateMsg);
                 return;
             }
             // Timeout passed to GetData for the test request.
@@ -322,7 +338,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
             if (!string.IsNullOrWhiteSpace(validateMsg))
             {
                 _logger.Log.Info(validateMsg);
-                MessageBox.Show(validateMsg, "代理测试", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                ShowTestMessage(validateMsg);
                 return;
             }
             var timeout = 10;
