@@ -197,19 +197,19 @@ namespace Valrivan.ZenlaLia.DM_Lite
             catch (DllNotFoundException ex)
             {
                 _logger.LogMethodException(ex);
-                MessageBox.Show(ex.Message, "错误!", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowCefError(ex.Message);
                 return 1;
             }
             catch (CefRuntimeException ex)
             {
                 _logger.LogMethodException(ex);
-                MessageBox.Show(ex.Message, "错误!", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowCefError(ex.Message);
                 return 2;
             }
             catch (Exception ex)
             {
                 _logger.LogMethodException(ex);
-                MessageBox.Show(ex.ToString(), "错误!", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowCefError(ex.ToString());
                 return 3;
             }
 
@@ -317,11 +317,19 @@ namespace Valrivan.ZenlaLia.DM_Lite
             }
             catch (CefRuntimeException ex)
             {
-                MessageBox.Show(ex.ToString(), "错误!", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowCefError(ex.ToString());
                 return 4;
             }
 
             return 0;
+        }
+
+        /// <summary>
+        /// Kept out of InitializeCEF, so that method also runs where WPF can't be loaded (the tests).
+        /// </summary>
+        private static void ShowCefError(string message)
+        {
+            MessageBox.Show(message, "错误!", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         /// <summary>

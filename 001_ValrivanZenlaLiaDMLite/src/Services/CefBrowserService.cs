@@ -348,8 +348,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                         { rowsKey, rowsKey == "jsonUrl" ? new JValue(rows) : JToken.Parse(rows) }
                     }.ToString(Formatting.None);
                     var response = _localWebHostService._requestHandleDict[action.ToLower()](data);
-                    databaseResponse.Data = response.Data;
-                    databaseResponse.Exception = response.Message;
+                    databaseResponse = response.Data as DatabaseResponse ?? new DatabaseResponse { Exception = response.Message };
                 }
                 catch (Exception ex)
                 {
