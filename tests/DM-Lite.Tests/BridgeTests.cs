@@ -101,6 +101,8 @@ namespace DMLite.Tests
             Assert.NotNull(_page.Arrives<LogoutMessage>(m => m, "LogoutApp"));
             Assert.Equal("b2 onData(x, y)", _page.Reply("ExecBrowserFunc", "b2", "onData", "x", "y"));
             Assert.Equal("b1 Shell_GetBrowserListResponse(r2, [])", _page.Reply("GetBrowserListRequest", "b1", "r2"));
+            // No window can be read without WPF: the page still gets its answer.
+            Assert.Equal("b1 Shell_GetWindowActiveResponse(r3, False)", _page.Reply("GetWindowActiveRequest", "b1", "r3"));
         }
 
         [Fact]
@@ -130,14 +132,17 @@ namespace DMLite.Tests
                 Columns = new[] { new ColumnInfo { Name = "id", Type = "INTEGER" }, new ColumnInfo { Name = "name", Type = "TEXT" } },
                 PrimaryKey = new[] { "id" }
             });
-            using (var server = new LoopbackServer(r => Tuple.Create(200, Gzip("[{\"id\":3,\"name\":\"c\"}]"))))
+            var key = (byte[])typeof(LocalWebHostService).GetField("_key", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LocalWebHostService.Instance);
+            using (var server = new LoopbackServer(r => Tuple.Create(200, r.Url.AbsolutePath.StartsWith("/enc") ? Encrypt(Gzip("[{\"id\":" + r.Url.AbsolutePath.Substring(4) + ",\"name\":\"e\"}]"), key) : Gzip("[{\"id\":3,\"name\":\"c\"}]"))))
             {
                 Assert.Equal("b1 Shell_DatabaseResponse(c1, {\"data\":true,\"exception\":null})", _page.Reply("DatabaseCreateTableTemplateRequest", "b1", "c1", create));
                 Assert.Equal("b1 Shell_DatabaseResponse(f1, {\"data\":2,\"exception\":null})", _page.Reply("DatabaseFillWithJsonRequest", "b1", "f1", table, "[{\"id\":1,\"name\":\"a\"},{\"id\":2,\"name\":\"b\"}]"));
                 Assert.Equal("b1 Shell_DatabaseResponse(u1, {\"data\":1,\"exception\":null})", _page.Reply("DatabaseFillWithJsonUrlRequest", "b1", "u1", table, server.Url + "rows.json.gz"));
+                Assert.Equal("b1 Shell_DatabaseResponse(e1, {\"data\":[{\"data\":1,\"exception\":null},{\"data\":1,\"exception\":null}],\"exception\":null})",
+                    _page.Reply("DatabaseFillWithBatchJsonUrlEncryptRequest", "b1", "e1", table, JsonConvert.SerializeObject(new[] { server.Url + "enc4", server.Url + "enc5" })));
             }
             Assert.Equal("b1 Shell_DatabaseResponse(q1, {\"data\":[{\"id\":1,\"name\":\"a\"},{\"id\":2,\"name\":\"b\"},{\"id\":3,\"name\":\"c\"}],\"exception\":null})",
-                _page.Reply("DatabaseQueryJsonRequest", "b1", "q1", "{\"sql\":\"SELECT id, name FROM pageItems ORDER BY id\"}"));
+                _page.Reply("DatabaseQueryJsonRequest", "b1", "q1", "{\"sql\":\"SELECT id, name FROM pageItems WHERE id < 4 ORDER BY id\"}"));
         }
 
         [Fact]
@@ -150,6 +155,18 @@ namespace DMLite.Tests
             Assert.Equal("[exception] sqlTemplateStr can't be converted", _page.Call("DatabaseQueryJsonRequest", "b1", "q2", "{\"sql\": [1"));
             Assert.Equal("[exception] url must be http or https.", _page.Call("ProcessStartUrl", "file:///etc/passwd"));
             Assert.Equal(sent, _page.SentCount);
+        }
+
+        /// <summary>
+        /// Downloaded data as the encrypted fills take it: AES-CBC, the key also the IV.
+        /// </summary>
+        private static byte[] Encrypt(byte[] data, byte[] key)
+        {
+            using (var aes = System.Security.Cryptography.Aes.Create())
+            using (var encryptor = aes.CreateEncryptor(key, key))
+            {
+                return encryptor.TransformFinalBlock(data, 0, data.Length);
+            }
         }
 
         private static byte[] Gzip(string text)

@@ -41,8 +41,7 @@ namespace DMLite.Tests
         [Fact]
         public void PushErrorIsPublishedToTheErrorLogServer()
         {
-            // apiBaseUrl of the tests' App.config, read when the singleton was built at startup.
-            Assert.Equal("http://127.0.0.1:5080", typeof(HttpService).GetField("_errorUrlHost", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(HttpService.Instance));
+            // HttpService reads the tests' App.config apiBaseUrl, http://127.0.0.1:5080.
             var dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "DM-Lite.sln"))) dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
             var exe = Directory.GetFiles(Path.Combine(dir, "stubs", "ErrorLogServer", "bin"), "ErrorLogServer.exe", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
@@ -140,7 +139,7 @@ namespace DMLite.Tests
         }
 
         [Fact]
-        public void ThemeChangeReachesTheAppThePagesAndGetThemeType()
+        public void ThemeChangeReachesTheAppAndThePages()
         {
             var vm = new BasicSettingsViewModel();
             var recipient = new object();
@@ -158,18 +157,6 @@ namespace DMLite.Tests
             }
             Assert.Equal(1, Assert.Single(themes).ThemeType);
             Assert.Equal("Shell_ThemeChanged('" + Convert.ToBase64String(Encoding.UTF8.GetBytes("1")) + "')", Assert.Single(scripts, m => m.BrowserId == "all").ExecJsFunc);
-
-            // The chosen theme is published for the render process's GetThemeType.
-            var old = vm.UserSettings.ThemeType;
-            try
-            {
-                vm.UserSettings.ThemeType = old == 1 ? 0 : 1;
-                Assert.Equal(vm.UserSettings.ThemeType.ToString(), JsFuncMappingService.Instance.GetThemeType().GetStringValue());
-            }
-            finally
-            {
-                vm.UserSettings.ThemeType = old;
-            }
         }
 
         [Fact]

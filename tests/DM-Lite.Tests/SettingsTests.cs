@@ -22,7 +22,7 @@ namespace DMLite.Tests
             {
                 settings.ThemeType = 1;
                 settings.ZoomLevel = 1.5;
-                settings.ProxyInfo = new ProxyInfo { ProxyType = ProxyType.Socks5, Address = "10.0.0.2", Port = 1080, UserName = "bob", Password = password };
+                settings.ProxyInfo = new ProxyInfo { ProxyType = ProxyType.Socks5, Address = "127.0.0.2", Port = 1080, UserName = "bob", Password = password };
                 LocalStorageService.Instance.AddUpdateSetting("menuSettings", "[\"home\"]");
                 UserSettingsService.Instance.SaveSetttings();
                 var file = File.ReadAllText(LocalStorageService.Instance.SettingFilePath);
@@ -37,7 +37,7 @@ namespace DMLite.Tests
                 Assert.DoesNotContain("s3cret-pw", file);
                 Assert.Equal(1, settings.ThemeType);
                 Assert.Equal(1.5, settings.ZoomLevel);
-                Assert.Equal("Socks5 10.0.0.2:1080 bob", string.Format("{0} {1}:{2} {3}", settings.ProxyInfo.ProxyType, settings.ProxyInfo.Address, settings.ProxyInfo.Port, settings.ProxyInfo.UserName));
+                Assert.Equal("Socks5 127.0.0.2:1080 bob", string.Format("{0} {1}:{2} {3}", settings.ProxyInfo.ProxyType, settings.ProxyInfo.Address, settings.ProxyInfo.Port, settings.ProxyInfo.UserName));
                 Assert.True(settings.ProxyInfo.Password == null || settings.ProxyInfo.Password.Length == 0);
                 Assert.Equal("[\"home\"]", LocalStorageService.Instance.ReadSetting("menuSettings"));
             }

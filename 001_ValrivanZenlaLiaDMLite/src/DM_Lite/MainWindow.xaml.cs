@@ -298,6 +298,12 @@ namespace DM_Lite
                     tabBrowser.Refresh();
                 }
 
+                var tabView = Browser_TabView_Host.Content as BrowserTabView;
+                if (tabView != null && IsShowTabView())
+                {
+                    tabView.RefreshCurrentTab();
+                }
+
             }
             catch (Exception ex)
             {

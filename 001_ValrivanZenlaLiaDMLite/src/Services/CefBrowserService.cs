@@ -348,7 +348,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                         { rowsKey, rowsKey == "jsonUrl" ? new JValue(rows) : JToken.Parse(rows) }
                     }.ToString(Formatting.None);
                     var response = _localWebHostService._requestHandleDict[action.ToLower()](data);
-                    databaseResponse = response.Data as DatabaseResponse ?? new DatabaseResponse { Exception = response.Message };
+                    databaseResponse = response.Data as DatabaseResponse ?? new DatabaseResponse { Data = response.Data, Exception = response.Message };
                 }
                 catch (Exception ex)
                 {

@@ -40,7 +40,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
         {
             //给command属性赋值
             // The PasswordBox comes as object and is read in its own methods, so the view model and
-            // the test path also run where WPF is absent (a null box keeps the password).
+            // the test path also run where WPF is absent (Test with a null box keeps the password).
             TestCommand = new RelayCommand<object>(Test);
             SaveCommand = new RelayCommand<object>(p => Save((PasswordBox)p));
             CancelCommand = new RelayCommand(Cancel);
