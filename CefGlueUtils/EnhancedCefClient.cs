@@ -38,7 +38,7 @@ namespace Valrivan.ZenlaLia.Utils.CefGlue
             {
                 return false;
             }
-            handler(this, new ProcessMessageReceivedEventArgs(browser, sourceProcess, message));
+            handler(this, new ProcessMessageReceivedEventArgs(message));
             return true;
         }
 

@@ -5,19 +5,10 @@ namespace Valrivan.ZenlaLia.Utils.CefGlue
 {
     public class ProcessMessageReceivedEventArgs : EventArgs
     {
-        public ProcessMessageReceivedEventArgs(CefBrowser browser, CefProcessId sourceProcess, CefProcessMessage message)
+        public ProcessMessageReceivedEventArgs(CefProcessMessage message)
         {
-            Browser = browser;
-            SourceProcess = sourceProcess;
             Message = message;
         }
-
-        /// <summary>
-        /// The browser whose page sent the message.
-        /// </summary>
-        public CefBrowser Browser { get; private set; }
-
-        public CefProcessId SourceProcess { get; private set; }
 
         public CefProcessMessage Message { get; private set; }
     }
@@ -30,7 +21,7 @@ namespace Valrivan.ZenlaLia.Utils.CefGlue
         }
 
         /// <summary>
-        /// Continue with the proxy user name and password, or Cancel.
+        /// Continue with the proxy user name and password.
         /// </summary>
         public CefAuthCallback Callback { get; private set; }
     }

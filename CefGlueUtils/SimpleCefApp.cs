@@ -51,21 +51,13 @@ namespace Valrivan.ZenlaLia.Utils.CefGlue
                 return;
             }
 
-            context.Enter();
-            try
+            var handler = new JsFuncV8Handler(_config);
+            var obj = CefV8Value.CreateObject();
+            foreach (var name in _config.Mappings.Keys)
             {
-                var handler = new JsFuncV8Handler(_config);
-                var obj = CefV8Value.CreateObject();
-                foreach (var name in _config.Mappings.Keys)
-                {
-                    obj.SetValue(name, CefV8Value.CreateFunction(name, handler));
-                }
-                context.GetGlobal().SetValue(_config.ObjectName, obj);
+                obj.SetValue(name, CefV8Value.CreateFunction(name, handler));
             }
-            finally
-            {
-                context.Exit();
-            }
+            context.GetGlobal().SetValue(_config.ObjectName, obj);
         }
     }
 

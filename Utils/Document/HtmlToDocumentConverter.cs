@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -19,10 +18,10 @@ namespace Valrivan.ZenlaLia.Utils.Document
 
     /// <summary>
     /// Converts simple HTML into a FlowDocument: p and div start paragraphs; br is a LineBreak;
-    /// b/strong, i/em, u, span (its style color) and a (href) become Bold, Italic, Underline, Span
-    /// and Hyperlink; img becomes an InlineUIContainer holding an Image whose Source is the src;
-    /// text is a Run. Other tags are dropped, their text kept; comments are dropped.
-    /// Unclosed or stray tags are tolerated.
+    /// b/strong, i/em and u become Bold, Italic and Underline; img becomes an InlineUIContainer
+    /// holding an Image whose Source is the src; text is a Run. Other tags are dropped, their text
+    /// kept; comments are dropped. Unclosed or stray tags are tolerated; a new paragraph closes the
+    /// inline tags still open.
     /// </summary>
     public static class HtmlToDocumentConverter
     {
@@ -35,7 +34,7 @@ namespace Valrivan.ZenlaLia.Utils.Document
         private static readonly Dictionary<string, string> InlineTags = new Dictionary<string, string>
         {
             { "b", "Bold" }, { "strong", "Bold" }, { "i", "Italic" }, { "em", "Italic" },
-            { "u", "Underline" }, { "span", "Span" }, { "a", "Hyperlink" }
+            { "u", "Underline" }
         };
 
         /// <summary>
@@ -58,7 +57,6 @@ namespace Valrivan.ZenlaLia.Utils.Document
                 }
                 var tag = token.Groups[2].Value.ToLowerInvariant();
                 bool closing = token.Groups[1].Value == "/";
-                var attributes = ParseAttributes(token.Groups[3].Value);
                 if (tag == "p" || tag == "div")
                 {
                     state.EndParagraph();
@@ -69,7 +67,7 @@ namespace Valrivan.ZenlaLia.Utils.Document
                 }
                 else if (tag == "img" && !closing)
                 {
-                    state.Add(ToImage(attributes));
+                    state.Add(ToImage(ParseAttributes(token.Groups[3].Value)));
                 }
                 else if (InlineTags.ContainsKey(tag))
                 {
@@ -79,7 +77,7 @@ namespace Valrivan.ZenlaLia.Utils.Document
                     }
                     else
                     {
-                        state.Open(tag, ToInline(InlineTags[tag], attributes));
+                        state.Open(tag, new XElement(Ns + InlineTags[tag]));
                     }
                 }
             }
@@ -95,26 +93,6 @@ namespace Valrivan.ZenlaLia.Utils.Document
                 result[match.Groups[1].Value] = WebUtility.HtmlDecode(value);
             }
             return result;
-        }
-
-        private static XElement ToInline(string name, Dictionary<string, string> attributes)
-        {
-            var element = new XElement(Ns + name);
-            string value;
-            Uri uri;
-            if (name == "Hyperlink" && attributes.TryGetValue("href", out value) && Uri.TryCreate(value, UriKind.Absolute, out uri))
-            {
-                element.SetAttributeValue("NavigateUri", uri.AbsoluteUri);
-            }
-            if (attributes.TryGetValue("style", out value))
-            {
-                var color = Regex.Match(value, @"(?:^|;)\s*color\s*:\s*([^;]+)", RegexOptions.IgnoreCase);
-                if (color.Success && IsColor(color.Groups[1].Value.Trim()))
-                {
-                    element.SetAttributeValue("Foreground", color.Groups[1].Value.Trim());
-                }
-            }
-            return element;
         }
 
         private static XElement ToImage(Dictionary<string, string> attributes)
@@ -136,22 +114,8 @@ namespace Valrivan.ZenlaLia.Utils.Document
             return new XElement(Ns + "InlineUIContainer", image);
         }
 
-        private static bool IsColor(string text)
-        {
-            try
-            {
-                System.Windows.Media.ColorConverter.ConvertFromString(text);
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
         /// <summary>
-        /// The paragraph being filled and the inline elements open in it; a new paragraph reopens
-        /// copies of the inline elements still open.
+        /// The paragraph being filled and the inline elements open in it.
         /// </summary>
         private class ConverterState
         {
@@ -181,14 +145,6 @@ namespace Valrivan.ZenlaLia.Utils.Document
                 {
                     _paragraph = new XElement(Ns + "Paragraph");
                     Root.Add(_paragraph);
-                    var parent = _paragraph;
-                    for (int i = 0; i < _open.Count; i++)
-                    {
-                        var copy = new XElement(_open[i].Value.Name, _open[i].Value.Attributes());
-                        parent.Add(copy);
-                        _open[i] = new KeyValuePair<string, XElement>(_open[i].Key, copy);
-                        parent = copy;
-                    }
                 }
                 var container = _open.Count > 0 ? _open[_open.Count - 1].Value : _paragraph;
                 container.Add(inline);
@@ -212,6 +168,7 @@ namespace Valrivan.ZenlaLia.Utils.Document
             public void EndParagraph()
             {
                 _paragraph = null;
+                _open.Clear();
             }
         }
     }

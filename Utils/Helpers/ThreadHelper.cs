@@ -14,16 +14,13 @@ namespace Valrivan.ZenlaLia.Utils.Helpers
     public static class ThreadHelper
     {
         /// <summary>
-        /// Sets the culture and UI culture of the current thread, and the default of threads
-        /// created later, to <paramref name="cultureName"/>.
+        /// Sets the culture and UI culture of the current thread to <paramref name="cultureName"/>.
         /// </summary>
         public static void SetCultureToCurrentThread(string cultureName)
         {
             var culture = CultureInfo.GetCultureInfo(cultureName);
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
-            CultureInfo.DefaultThreadCurrentCulture = culture;
-            CultureInfo.DefaultThreadCurrentUICulture = culture;
         }
     }
 }

@@ -18,14 +18,6 @@ namespace Valrivan.ZenlaLia.Utils.Helpers
         /// <param name="prefixes">Listener prefixes, e.g. "http://localhost:8080/".</param>
         public WebServer(Func<HttpListenerRequest, string> responderMethod, params string[] prefixes)
         {
-            if (responderMethod == null)
-            {
-                throw new ArgumentNullException("responderMethod");
-            }
-            if (prefixes == null || prefixes.Length == 0)
-            {
-                throw new ArgumentException("At least one prefix is needed.", "prefixes");
-            }
             foreach (var prefix in prefixes)
             {
                 _listener.Prefixes.Add(prefix);

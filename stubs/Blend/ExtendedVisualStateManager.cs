@@ -11,11 +11,6 @@ namespace Microsoft.Expression.Interactivity.Core
         public static readonly DependencyProperty UseFluidLayoutProperty =
             DependencyProperty.RegisterAttached("UseFluidLayout", typeof(bool), typeof(ExtendedVisualStateManager), new PropertyMetadata(false));
 
-        public static bool GetUseFluidLayout(DependencyObject obj)
-        {
-            return (bool)obj.GetValue(UseFluidLayoutProperty);
-        }
-
         public static void SetUseFluidLayout(DependencyObject obj, bool value)
         {
             obj.SetValue(UseFluidLayoutProperty, value);

@@ -58,11 +58,7 @@ namespace ErrorLogServer
         private static void Handle(HttpListenerRequest request, HttpListenerResponse response)
         {
             var path = request.Url.AbsolutePath.TrimEnd('/');
-            if (request.HttpMethod != "POST")
-            {
-                Answer(response, 405, null);
-            }
-            else if (path.Equals("/Token", StringComparison.OrdinalIgnoreCase))
+            if (path.Equals("/Token", StringComparison.OrdinalIgnoreCase))
             {
                 IssueToken(ReadBody(request), response);
             }

@@ -87,21 +87,17 @@ namespace Xilium.CefGlue
     public sealed class CefBrowserHost
     {
         private readonly CefBrowser _browser;
-        private double _zoomLevel;
 
         internal CefBrowserHost(CefBrowser browser)
         {
             _browser = browser;
         }
 
+        /// <summary>
+        /// Nothing is drawn, so there is nothing to zoom.
+        /// </summary>
         public void SetZoomLevel(double level)
         {
-            _zoomLevel = level;
-        }
-
-        public double GetZoomLevel()
-        {
-            return _zoomLevel;
         }
 
         /// <summary>
@@ -217,7 +213,7 @@ namespace Xilium.CefGlue
 
         public CefListValue Arguments { get; private set; }
 
-        public CefProcessMessage Copy()
+        internal CefProcessMessage Copy()
         {
             return new CefProcessMessage(Name, Arguments.Copy());
         }

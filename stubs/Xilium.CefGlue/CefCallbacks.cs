@@ -92,9 +92,5 @@ namespace Xilium.CefGlue
         public void Continue(string username, string password)
         {
         }
-
-        public void Cancel()
-        {
-        }
     }
 }

@@ -3,7 +3,6 @@
 // ExecuteProcess says "browser process", Initialize keeps the CefApp so the stand-in frames can
 // reach its render-process handler, and lets the app add its switches to the command line.
 using System;
-using System.Collections.Generic;
 
 namespace Xilium.CefGlue
 {
@@ -33,12 +32,10 @@ namespace Xilium.CefGlue
 
         public static void Initialize(CefMainArgs args, CefSettings settings, CefApp application, IntPtr windowsSandboxInfo)
         {
-            var commandLine = new CefCommandLine();
             if (application != null)
             {
-                application.InvokeOnBeforeCommandLineProcessing(string.Empty, commandLine);
+                application.InvokeOnBeforeCommandLineProcessing(string.Empty, new CefCommandLine());
             }
-            CefCommandLine.Global = commandLine;
             _app = application;
         }
 
@@ -60,38 +57,17 @@ namespace Xilium.CefGlue
     {
         public CefMainArgs(string[] args)
         {
-            Args = args;
         }
-
-        public string[] Args { get; private set; }
     }
 
     /// <summary>
-    /// The browser-process command line: the switches the app added in OnBeforeCommandLineProcessing.
+    /// The browser-process command line. No engine reads it here, so a switch the app adds in
+    /// OnBeforeCommandLineProcessing is not kept.
     /// </summary>
     public sealed class CefCommandLine
     {
-        private readonly Dictionary<string, string> _switches = new Dictionary<string, string>();
-
-        /// <summary>
-        /// The command line of the last CefRuntime.Initialize.
-        /// </summary>
-        public static CefCommandLine Global { get; internal set; }
-
         public void AppendSwitch(string name, string value)
         {
-            _switches[name] = value;
-        }
-
-        public bool HasSwitch(string name)
-        {
-            return _switches.ContainsKey(name);
-        }
-
-        public string GetSwitchValue(string name)
-        {
-            string value;
-            return _switches.TryGetValue(name, out value) ? value : string.Empty;
         }
     }
 
@@ -116,17 +92,16 @@ namespace Xilium.CefGlue
 
     public enum CefLogSeverity
     {
-        Default,
         Warning,
     }
 
+    /// <summary>
+    /// Nothing is drawn here, so the colour is not kept.
+    /// </summary>
     public struct CefColor
     {
-        private readonly uint _argb;
-
         public CefColor(byte alpha, byte red, byte green, byte blue)
         {
-            _argb = (uint)(alpha << 24 | red << 16 | green << 8 | blue);
         }
     }
 }

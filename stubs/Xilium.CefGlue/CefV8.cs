@@ -1,11 +1,10 @@
 // Stand-in for Xilium.CefGlue (the .NET binding of the CEF browser engine, not served): V8 values,
 // handlers and contexts kept in memory, with no script engine. A function value calls its
 // CefV8Handler when executed; the current context is the one last entered on this thread. The
-// kinds follow CEF: a number is a double, also an int and/or a uint when its value fits; arrays
-// and functions are objects; a date is not.
+// kinds follow CEF: a number is a double, also an int and/or a uint when its value fits; functions
+// are objects. Only the kinds the program makes are made here: no null, date or array values.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Xilium.CefGlue
 {
@@ -22,7 +21,7 @@ namespace Xilium.CefGlue
         {
             _kind = kind;
             _value = value;
-            if (kind == Kind.Object || kind == Kind.Array || kind == Kind.Function)
+            if (kind == Kind.Object || kind == Kind.Function)
             {
                 _properties = new Dictionary<string, CefV8Value>();
             }
@@ -35,15 +34,10 @@ namespace Xilium.CefGlue
         }
 
         public static CefV8Value CreateUndefined() { return new CefV8Value(Kind.Undefined, null); }
-        public static CefV8Value CreateNull() { return new CefV8Value(Kind.Null, null); }
         public static CefV8Value CreateBool(bool value) { return new CefV8Value(Kind.Bool, value); }
-        public static CefV8Value CreateInt(int value) { return new CefV8Value(Kind.Number, (double)value); }
-        public static CefV8Value CreateUInt(uint value) { return new CefV8Value(Kind.Number, (double)value); }
         public static CefV8Value CreateDouble(double value) { return new CefV8Value(Kind.Number, value); }
-        public static CefV8Value CreateDate(DateTime value) { return new CefV8Value(Kind.Date, value); }
         public static CefV8Value CreateString(string value) { return new CefV8Value(Kind.String, value); }
         public static CefV8Value CreateObject() { return new CefV8Value(Kind.Object, null); }
-        public static CefV8Value CreateArray(int length) { return new CefV8Value(Kind.Array, length); }
         public static CefV8Value CreateFunction(string name, CefV8Handler handler) { return new CefV8Value(name, handler); }
 
         public bool IsUndefined { get { return _kind == Kind.Undefined; } }
@@ -90,11 +84,6 @@ namespace Xilium.CefGlue
             }
             CefV8Value value;
             return _properties.TryGetValue(key, out value) ? value : CreateUndefined();
-        }
-
-        public string[] GetKeys()
-        {
-            return _properties != null ? _properties.Keys.ToArray() : new string[0];
         }
 
         /// <summary>
