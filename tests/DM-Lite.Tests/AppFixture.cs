@@ -4,7 +4,10 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Windows.Threading;
+using GalaSoft.MvvmLight.Threading;
 using log4net.Config;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -69,6 +72,35 @@ namespace DMLite.Tests
                 var body = Convert.ToBase64String(Encoding.UTF8.GetBytes(request));
                 return JObject.Parse(client.UploadString(string.Format("http://localhost:{0}/", LocalPort), body));
             }
+        }
+
+        /// <summary>
+        /// Runs the action on a UI thread running a Dispatcher for DispatcherHelper, as App has one,
+        /// and waits for it. Mono's Dispatcher.Invoke does not return and it lacks the
+        /// BeginInvoke(Delegate, object[]) that DispatcherHelper uses from other threads; BeginInvoke
+        /// with a priority works, and on the UI thread DispatcherHelper runs its work at once.
+        /// </summary>
+        public static void OnUi(Action action)
+        {
+            if (DispatcherHelper.UIDispatcher == null)
+            {
+                using (var ready = new ManualResetEventSlim())
+                {
+                    new Thread(() => { DispatcherHelper.Initialize(); ready.Set(); Dispatcher.Run(); }) { IsBackground = true, Name = "UI" }.Start();
+                    ready.Wait();
+                }
+            }
+            Exception error = null;
+            // Not disposed: an action that overruns still sets it later on the UI thread.
+            var done = new ManualResetEventSlim();
+            DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                try { action(); }
+                catch (Exception e) { error = e; }
+                finally { done.Set(); }
+            }));
+            Assert.True(done.Wait(TimeSpan.FromSeconds(20)), "the UI thread did not run the action");
+            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
     }
 

@@ -11,9 +11,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Windows.Threading;
 using GalaSoft.MvvmLight.Messaging;
-using GalaSoft.MvvmLight.Threading;
 using log4net;
 using log4net.Appender;
 using log4net.Repository.Hierarchy;
@@ -199,7 +197,6 @@ namespace DMLite.Tests
         public readonly int BrowserIdentifier;
         private readonly CefV8Context _context;
         private readonly CefV8Value _dmlite;
-        private readonly Dispatcher _ui;
         private int _sentCount;
 
         private Page()
@@ -213,15 +210,6 @@ namespace DMLite.Tests
             browser.GetMainFrame().LoadUrl("http://localhost/");
             _context = browser.GetMainFrame().GetV8Context();
             _dmlite = _context.GetGlobal().GetValue("dmlite");
-            if (DispatcherHelper.UIDispatcher == null)
-            {
-                using (var ready = new ManualResetEventSlim())
-                {
-                    new Thread(() => { DispatcherHelper.Initialize(); ready.Set(); Dispatcher.Run(); }) { IsBackground = true, Name = "UI" }.Start();
-                    ready.Wait();
-                }
-            }
-            _ui = DispatcherHelper.UIDispatcher;
         }
 
         /// <summary>
@@ -237,17 +225,7 @@ namespace DMLite.Tests
         {
             var v8Args = args.Select(x => x is string ? CefV8Value.CreateString((string)x) : x is bool ? CefV8Value.CreateBool((bool)x) : CefV8Value.CreateDouble(Convert.ToDouble(x))).ToArray();
             string result = null;
-            Exception error = null;
-            // Not disposed: a call that overruns still sets it later on the UI thread.
-            var done = new ManualResetEventSlim();
-            _ui.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
-            {
-                try { result = _dmlite.GetValue(name).ExecuteFunctionWithContext(_context, _dmlite, v8Args).GetStringValue(); }
-                catch (Exception ex) { error = ex; }
-                finally { done.Set(); }
-            }));
-            Assert.True(done.Wait(TimeSpan.FromSeconds(20)), name + " did not return");
-            if (error != null) throw new InvalidOperationException(name + " failed", error);
+            AppFixture.OnUi(() => result = _dmlite.GetValue(name).ExecuteFunctionWithContext(_context, _dmlite, v8Args).GetStringValue());
             return result;
         }
 

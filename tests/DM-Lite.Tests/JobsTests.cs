@@ -8,13 +8,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Security;
 using System.Text;
 using System.Threading;
-using System.Windows.Threading;
 using GalaSoft.MvvmLight.Messaging;
-using GalaSoft.MvvmLight.Threading;
 using log4net;
 using log4net.Appender;
 using log4net.Core;
@@ -191,21 +188,12 @@ namespace DMLite.Tests
         [Fact]
         public void TrayMessagesOfOneGroupMergeAndRemoveClearsThem()
         {
-            // A UI thread for DispatcherHelper, as App has; BridgeTests may have started one already.
-            if (DispatcherHelper.UIDispatcher == null)
-            {
-                using (var ready = new ManualResetEventSlim())
-                {
-                    new Thread(() => { DispatcherHelper.Initialize(); ready.Set(); Dispatcher.Run(); }) { IsBackground = true, Name = "UI" }.Start();
-                    ready.Wait();
-                }
-            }
             var vm = new NotifyIconViewModel();
             try
             {
                 // Sent on the UI thread, as the app's messages reach the tray there (Mono's
                 // Dispatcher lacks the BeginInvoke overload DispatcherHelper uses from other threads).
-                OnUi(() =>
+                AppFixture.OnUi(() =>
                 {
                     Messenger.Default.Send(new AddTrayMessageMessage("main", "r1", "g1", "group", "first", null, null));
                     Messenger.Default.Send(new AddTrayMessageMessage("main", "r2", "g1", "group", "second", null, null));
@@ -220,26 +208,6 @@ namespace DMLite.Tests
             {
                 vm.Cleanup();
             }
-        }
-
-        /// <summary>
-        /// Runs the action on DispatcherHelper's UI thread and waits for it (Mono's Dispatcher.Invoke
-        /// does not return, its BeginInvoke with a priority works).
-        /// </summary>
-        private static void OnUi(Action action)
-        {
-            Exception error = null;
-            using (var done = new ManualResetEventSlim())
-            {
-                DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
-                {
-                    try { action(); }
-                    catch (Exception e) { error = e; }
-                    finally { done.Set(); }
-                }));
-                Assert.True(done.Wait(10000), "the UI thread did not run the action");
-            }
-            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
         private static SecureString Secure(string text)

@@ -113,12 +113,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
             try
             {
                 _logger.LogMethodEnter();
-                // The masked placeholder means the user did not retype the password, so the stored
-                // SecurePassword is kept; a blank box also keeps it.
-                if (!"********".Equals(pwdWrapper.Password) && !string.IsNullOrWhiteSpace(pwdWrapper.Password))
-                {
-                    ProxyInfo.Password = pwdWrapper.SecurePassword;
-                }
+                TakePassword(pwdWrapper);
                 // Null-to-null counts as equal, so nothing is saved; a null stored value with a
                 // non-null edit is unequal and the field copies below would throw on it, ending in
                 // the error box.
@@ -265,6 +260,10 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
             }
         }
 
+        /// <summary>
+        /// The masked placeholder means the user did not retype the password, so the stored
+        /// SecurePassword is kept; a blank box also keeps it.
+        /// </summary>
         private void TakePassword(object pwdWrapper)
         {
             var passwordBox = (PasswordBox)pwdWrapper;
