@@ -26,8 +26,9 @@ namespace DMLite.Tests
     /// <summary>
     /// Starts the app once for every test class in the "app" collection, as EntryPoint does before
     /// its splash: log4net, the app settings cached by LogAppInfo, then SplashService with a
-    /// recording splash. AppData (XDG_CONFIG_HOME under Mono) is a fresh folder, so a run touches
-    /// no user's files and starts from an empty store and database.
+    /// recording splash. AppData (XDG_CONFIG_HOME under Mono) and the home of the launcher's
+    /// registry (HOME, for Mono's ~/.mono/registry) are a fresh folder, so a run touches no user's
+    /// files and starts from an empty store, database and Run key.
     /// </summary>
     public class AppFixture : ISplashWindow, IDisposable
     {
@@ -40,6 +41,7 @@ namespace DMLite.Tests
         public AppFixture()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _appData);
+            Environment.SetEnvironmentVariable("HOME", _appData);
             XmlConfigurator.Configure();
             typeof(EntryPoint).GetMethod("LogAppInfo", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             using (var done = new ManualResetEvent(false))

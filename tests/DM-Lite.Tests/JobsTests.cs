@@ -29,8 +29,8 @@ namespace DMLite.Tests
 {
     /// <summary>
     /// The app's remaining jobs through its own classes: error reporting to the stand-in error-log
-    /// server, the updater pipe, the proxy test, the theme, packaging the logs and the tray's
-    /// pending messages. Their windows need WPF, which Mono can't load, so they are not run here.
+    /// server, autorun through the stand-in launcher, the updater pipe, the proxy test, the theme,
+    /// packaging the logs and the tray's pending messages. Their windows need WPF, which Mono can't load, so they are not run here.
     /// </summary>
     [Collection("app")]
     public class JobsTests
@@ -68,6 +68,20 @@ namespace DMLite.Tests
                 for (int i = 0; i < keys.Length; i++) MemoryCacheService.Instance.AddUpdateSetting(keys[i], saved[i]);
                 File.Delete(output);
             }
+        }
+
+        [Fact]
+        public void AutorunIsSetCheckedAndDeletedThroughTheLauncher()
+        {
+            // The launcher (rootLauncher) records the Run key's entry where BasicSettingsWindow reads it.
+            var autoRunFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DM-Lite", "autoRun.txt");
+            AppService.Instance.SetMeAutoStart(true, true);
+            Assert.True(bool.Parse(File.ReadAllText(autoRunFile)));
+            File.Delete(autoRunFile);
+            AppService.Instance.CheckAutoRun();
+            Assert.True(WaitFor(() => File.Exists(autoRunFile) && File.ReadAllText(autoRunFile) == "True", 15), "the check did not find the entry");
+            AppService.Instance.SetMeAutoStart(false, true);
+            Assert.False(bool.Parse(File.ReadAllText(autoRunFile)));
         }
 
         [Fact]
