@@ -1,6 +1,7 @@
 // Stand-in for the maker's error-log server (not available here): a small loopback HTTP server that
 // hands out bearer tokens at POST /Token and appends each ErrorLogDTO posted to /api/errorlog, one
-// JSON line, to a file. Start: mono ErrorLogServer.exe <port> <output file>; it runs until killed.
+// JSON line, to a file. It holds no accounts: any grant_type=password login gets a token, the empty
+// user and password included. Start: mono ErrorLogServer.exe <port> <output file>; it runs until killed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -73,8 +74,8 @@ namespace ErrorLogServer
         }
 
         /// <summary>
-        /// Form grant_type=password&amp;username=..&amp;password=..; any non-empty user and password
-        /// get a fresh token (the stand-in holds no accounts).
+        /// Form grant_type=password&amp;username=..&amp;password=..; any user and password, empty ones
+        /// included, get a fresh token (the stand-in holds no accounts).
         /// </summary>
         private static void IssueToken(string form, HttpListenerResponse response)
         {
@@ -85,18 +86,12 @@ namespace ErrorLogServer
                 fields[Uri.UnescapeDataString(parts[0].Replace('+', ' '))] =
                     parts.Length > 1 ? Uri.UnescapeDataString(parts[1].Replace('+', ' ')) : string.Empty;
             }
-            string grantType, user, password;
+            string grantType, user;
             fields.TryGetValue("grant_type", out grantType);
             fields.TryGetValue("username", out user);
-            fields.TryGetValue("password", out password);
             if (grantType != "password")
             {
                 Answer(response, 400, "{\"error\":\"unsupported_grant_type\"}");
-                return;
-            }
-            if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password))
-            {
-                Answer(response, 400, "{\"error\":\"invalid_grant\"}");
                 return;
             }
 

@@ -22,7 +22,6 @@ using Valrivan.ZenlaLia.DM_Lite.Models.DTO;
 using Valrivan.ZenlaLia.DM_Lite.Models.Messages;
 using Valrivan.ZenlaLia.DM_Lite.Services;
 using Valrivan.ZenlaLia.DM_Lite.ViewModels;
-using Valrivan.ZenlaLia.Utils.Helpers;
 using Xunit;
 
 namespace DMLite.Tests
@@ -43,16 +42,11 @@ namespace DMLite.Tests
             while (!File.Exists(Path.Combine(dir, "DM-Lite.sln"))) dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
             var exe = Directory.GetFiles(Path.Combine(dir, "stubs", "ErrorLogServer", "bin"), "ErrorLogServer.exe", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
             var output = Path.GetTempFileName();
-            var keys = new[] { MemoryCacheService.ErrorUserKey, MemoryCacheService.ErrorPwdKey, MemoryCacheService.SecureStringHelperKey };
-            var saved = keys.Select(MemoryCacheService.Instance.ReadSetting).ToArray();
             var server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" 5080 \"{1}\"", exe, output)) { UseShellExecute = false, RedirectStandardOutput = true });
             try
             {
                 Assert.StartsWith("listening", server.StandardOutput.ReadLine());
-                // As EntryPoint.CachePcInfo caches them after reading its settings (plain test values here).
-                MemoryCacheService.Instance.AddUpdateSetting(MemoryCacheService.ErrorUserKey, Secure("tester"));
-                MemoryCacheService.Instance.AddUpdateSetting(MemoryCacheService.ErrorPwdKey, Secure("test-password"));
-                MemoryCacheService.Instance.AddUpdateSetting(MemoryCacheService.SecureStringHelperKey, new SecureStringHelper("x"));
+                // Logs in with what the start cached from the hidden settings (EntryPoint.CachePcInfo).
                 var message = "jobs test error " + Guid.NewGuid();
                 HttpService.Instance.PushError(new InvalidOperationException(message), "jobs test description", true);
                 // The 10 s error timer logs in and publishes.
@@ -65,7 +59,6 @@ namespace DMLite.Tests
             finally
             {
                 server.Kill();
-                for (int i = 0; i < keys.Length; i++) MemoryCacheService.Instance.AddUpdateSetting(keys[i], saved[i]);
                 File.Delete(output);
             }
         }
