@@ -8,8 +8,8 @@ namespace Valrivan.ZenlaLia.Utils.CefGlue
 {
     /// <summary>
     /// A WPF element hosting one CEF browser, made with its own EnhancedCefClient: setting Url
-    /// loads the page, and the client's messages and load events are raised here with this element
-    /// as sender, on the thread CEF calls them (not the UI thread).
+    /// loads the page, and the client's messages, load, pop-up, proxy sign-in and download events
+    /// are raised here with this element as sender, on the thread CEF calls them (not the UI thread).
     /// </summary>
     public class EnhancedWinformCefBrowser : FrameworkElement
     {
@@ -27,6 +27,10 @@ namespace Valrivan.ZenlaLia.Utils.CefGlue
             _client.ProcessMessageReceived += Client_ProcessMessageReceived;
             _client.LoadStart += Client_LoadStart;
             _client.LoadEnd += Client_LoadEnd;
+            _client.LoadError += Client_LoadError;
+            _client.BeforePopup += Client_BeforePopup;
+            _client.RequestProxyAuth += Client_RequestProxyAuth;
+            _client.BeforeDownload += Client_BeforeDownload;
             _browser = new CefBrowser(_client);
         }
 
@@ -78,6 +82,10 @@ namespace Valrivan.ZenlaLia.Utils.CefGlue
             _client.ProcessMessageReceived -= Client_ProcessMessageReceived;
             _client.LoadStart -= Client_LoadStart;
             _client.LoadEnd -= Client_LoadEnd;
+            _client.LoadError -= Client_LoadError;
+            _client.BeforePopup -= Client_BeforePopup;
+            _client.RequestProxyAuth -= Client_RequestProxyAuth;
+            _client.BeforeDownload -= Client_BeforeDownload;
             _browser.GetHost().CloseBrowser(true);
         }
 
@@ -131,25 +139,41 @@ namespace Valrivan.ZenlaLia.Utils.CefGlue
 
         private void Client_ProcessMessageReceived(object sender, ProcessMessageReceivedEventArgs e)
         {
-            var handler = OnProcessMessageReceived;
-            if (handler != null)
-            {
-                handler(this, e);
-            }
+            Raise(OnProcessMessageReceived, e);
         }
 
         private void Client_LoadStart(object sender, LoadStartEventArgs e)
         {
-            var handler = LoadStart;
-            if (handler != null)
-            {
-                handler(this, e);
-            }
+            Raise(LoadStart, e);
         }
 
         private void Client_LoadEnd(object sender, LoadEndEventArgs e)
         {
-            var handler = LoadEnd;
+            Raise(LoadEnd, e);
+        }
+
+        private void Client_LoadError(object sender, LoadErrorEventArgs e)
+        {
+            Raise(LoadError, e);
+        }
+
+        private void Client_BeforePopup(object sender, BeforePopupEventArgs e)
+        {
+            Raise(BeforePopup, e);
+        }
+
+        private void Client_RequestProxyAuth(object sender, RequestProxyAuthEventArgs e)
+        {
+            Raise(RequestProxyAuth, e);
+        }
+
+        private void Client_BeforeDownload(object sender, OnBeforeDownloadEventArgs e)
+        {
+            Raise(OnBeforeDownload, e);
+        }
+
+        private void Raise<T>(EventHandler<T> handler, T e)
+        {
             if (handler != null)
             {
                 handler(this, e);

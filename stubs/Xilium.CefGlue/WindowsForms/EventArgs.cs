@@ -26,7 +26,7 @@ namespace Xilium.CefGlue.WindowsForms
 
     public class LoadErrorEventArgs : EventArgs
     {
-        public LoadErrorEventArgs(CefFrame frame, int errorCode, string errorText, string failedUrl)
+        public LoadErrorEventArgs(CefFrame frame, CefErrorCode errorCode, string errorText, string failedUrl)
         {
             Frame = frame;
             ErrorCode = errorCode;
@@ -35,7 +35,7 @@ namespace Xilium.CefGlue.WindowsForms
         }
 
         public CefFrame Frame { get; private set; }
-        public int ErrorCode { get; private set; }
+        public CefErrorCode ErrorCode { get; private set; }
         public string ErrorText { get; private set; }
         public string FailedUrl { get; private set; }
     }
