@@ -36,6 +36,14 @@ namespace SeasideResearch.LibCurlNet
         }
 
         /// <summary>
+        /// GET with headers, each a whole "Name: value" line.
+        /// </summary>
+        public CurlHttpResponse GetData(string url, List<string> headers)
+        {
+            return ToText(Perform(url, headers, null, DefaultTimeout, false));
+        }
+
+        /// <summary>
         /// POST of a JSON body; each header is a whole "Name: value" line.
         /// </summary>
         public CurlHttpResponse PostJson(string url, List<string> headers, string json)

@@ -51,6 +51,8 @@ namespace DMLite.Tests
                 var info = JObject.Parse(_page.Call("GetAppInfo"));
 
                 Assert.Equal("DM-Lite test " + AppService.Instance.GetAppVersion(), $"{info["customerName"]} {info["environment"]} {info["version"]}");
+                // The version the main window and the updater show (Application.ProductVersion) has no commit hash.
+                Assert.DoesNotContain("+", typeof(AppService).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion);
                 Assert.Equal((1 - theme).ToString(), _page.Call("GetThemeType"));
                 Assert.Equal(Process.GetCurrentProcess().Id.ToString(), _page.Call("GetCurrentProcessId"));
             }
@@ -117,6 +119,7 @@ namespace DMLite.Tests
             using (var server = new LoopbackServer(r => Tuple.Create(201, Encoding.UTF8.GetBytes($"{r.HttpMethod} {r.Headers["X-Test"]} {new StreamReader(r.InputStream).ReadToEnd()}"))))
             {
                 Assert.Equal("b1 Shell_LocalHttpResponse(r1, , 201, POST yes {\"a\":1})", _page.Reply("LocalHttpRequest", "b1", "r1", server.Url + "echo", "POST", "{\"a\":1}", "{\"X-Test\":\"yes\"}"));
+                Assert.Equal("b1 Shell_LocalHttpResponse(r2, , 201, GET yes )", _page.Reply("LocalHttpRequest", "b1", "r2", server.Url + "echo", "GET", "", "{\"X-Test\":\"yes\"}"));
             }
         }
 

@@ -310,16 +310,16 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
 
         private CurlHttpResponse SendHttpRequest(string url, string method, string body, string headers)
         {
+            var headerLines = string.IsNullOrWhiteSpace(headers)
+                ? new List<string>()
+                : JsonConvert.DeserializeObject<Dictionary<string, string>>(headers).Select(x => string.Format("{0}: {1}", x.Key, x.Value)).ToList();
             if ("GET".Equals(method, StringComparison.OrdinalIgnoreCase))
             {
-                return _httpService.Curl.GetData(url);
+                return _httpService.Curl.GetData(url, headerLines);
             }
 
             if ("POST".Equals(method, StringComparison.OrdinalIgnoreCase))
             {
-                var headerLines = string.IsNullOrWhiteSpace(headers)
-                    ? new List<string>()
-                    : JsonConvert.DeserializeObject<Dictionary<string, string>>(headers).Select(x => string.Format("{0}: {1}", x.Key, x.Value)).ToList();
                 return _httpService.Curl.PostJson(url, headerLines, body);
             }
 

@@ -230,13 +230,11 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
                         switch (ProxyInfo.ProxyType)
                         {
                             case ProxyType.Http:
-                                TestHttpConnect(ProxyInfo);
-                                break;
+                                return TestHttpConnect(ProxyInfo);
                             case ProxyType.Socks5:
-                                TestSocks5Connect(ProxyInfo);
-                                break;
+                                return TestSocks5Connect(ProxyInfo);
                             default:
-                                break;
+                                return false;
                         }
                     })
                 .ContinueWith(t =>
@@ -252,7 +250,8 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
                         }
                         else
                         {
-                            TestResult = "链接成功";
+                            // A test that did not run (no address or port, or no proxy type) has no result.
+                            TestResult = t.Result ? "链接成功" : null;
                         }
                         // Exit is logged here, after the background test, not when Test returns.
                         _logger.LogMethodExit();
@@ -286,7 +285,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
             ProxyInfo = new ProxyInfo() { ProxyType = ProxyInfo.ProxyType };
         }
 
-        private void TestHttpConnect(ProxyInfo info)
+        private bool TestHttpConnect(ProxyInfo info)
         {
             _logger.LogMethodEnter();
             string validateMsg = string.Empty;
@@ -294,8 +293,6 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
             {
                 validateMsg += "地址不能为空！";
             }
-            // A missing address or port shows one message with each problem on its own line and
-            // returns without throwing, so the caller still reports success.
             if (info.Port == null)
             {
                 validateMsg += (string.IsNullOrWhiteSpace(validateMsg) ? "" : "\r\n") + "端口不能为空！";
@@ -304,7 +301,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
             {
                 _logger.Log.Info(validateMsg);
                 ShowTestMessage(validateMsg);
-                return;
+                return false;
             }
             // Timeout passed to GetData for the test request.
             var timeout = 10;
@@ -320,9 +317,10 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
                 throw new Exception(errorMsg);
             }
             _logger.LogMethodExit();
+            return true;
         }
 
-        private void TestSocks5Connect(ProxyInfo info)
+        private bool TestSocks5Connect(ProxyInfo info)
         {
             _logger.LogMethodEnter();
             string validateMsg = string.Empty;
@@ -338,7 +336,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
             {
                 _logger.Log.Info(validateMsg);
                 ShowTestMessage(validateMsg);
-                return;
+                return false;
             }
             var timeout = 10;
             // Same as the HTTP test apart from the proxy type; credentials are passed even though
@@ -352,6 +350,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
                 throw new Exception(errorMsg);
             }
             _logger.LogMethodExit();
+            return true;
         }
         #endregion
 
