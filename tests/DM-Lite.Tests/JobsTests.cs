@@ -29,7 +29,8 @@ namespace DMLite.Tests
     /// <summary>
     /// The app's remaining jobs through its own classes: error reporting to the stand-in error-log
     /// server, autorun through the stand-in launcher, the updater pipe, the proxy test, the theme,
-    /// packaging the logs and the tray's pending messages. Their windows need WPF, which Mono can't load, so they are not run here.
+    /// packaging the logs and the tray's pending messages. Their windows need WPF, which Mono can't
+    /// load, so they are not run here.
     /// </summary>
     [Collection("app")]
     public class JobsTests
