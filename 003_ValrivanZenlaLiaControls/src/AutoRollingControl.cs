@@ -37,7 +37,7 @@ namespace Valrivan.ZenlaLia.Controls
         /// 设置滚动的间隔时间
         /// </summary>
         public static readonly DependencyProperty RollIntervalProperty =
-            DependencyProperty.Register("RollInterval", typeof(TimeSpan), typeof(AutoRollingControl), new PropertyMetadata(TimeSpan.FromMilliseconds(5000)));
+            DependencyProperty.Register("RollInterval", typeof(TimeSpan), typeof(AutoRollingControl), new PropertyMetadata(TimeSpan.FromMilliseconds(5000), (d, e) => ((AutoRollingControl)d).autoRollingTimer.Interval = (TimeSpan)e.NewValue));
 
         /// <summary>
         /// 获取或者设置鼠标移动到控件内容时是否停止滚动
@@ -212,11 +212,13 @@ namespace Valrivan.ZenlaLia.Controls
                 ConverterParameter = 3d
             };
 
-            // Read once here; later changes to RollInterval do not reach the timer.
+            // The default here; a RollInterval set later reaches the timer through its callback.
             autoRollingTimer.Interval = RollInterval;
             autoRollingTimer.Tick += autoRollingTimer_Tick;
 
             this.Loaded += AutoRollingControl_Loaded;
+            // Loaded starts it again.
+            this.Unloaded += (s, e) => autoRollingTimer.Stop();
         }
 
         /// <summary>

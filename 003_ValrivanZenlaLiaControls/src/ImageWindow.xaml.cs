@@ -136,11 +136,11 @@ namespace Valrivan.ZenlaLia.Controls
             if (e.ClickCount == 2)
             {
                 Image img = (Image)sender;
-                // An image loaded from a URI is reopened from its AbsolutePath. Any other source
-                // is shown directly.
+                // An image loaded from a URI is reopened from that URI as it was given. Any other
+                // source is shown directly.
                 if (img.Source is System.Windows.Media.Imaging.BitmapImage && ((System.Windows.Media.Imaging.BitmapImage)img.Source).UriSource != null)
                 {
-                    var fullPath = ((System.Windows.Media.Imaging.BitmapImage)img.Source).UriSource.AbsolutePath;
+                    var fullPath = ((System.Windows.Media.Imaging.BitmapImage)img.Source).UriSource.OriginalString;
                     var lookWindow = new ImageWindow();
                     lookWindow.Show(fullPath);
                 }

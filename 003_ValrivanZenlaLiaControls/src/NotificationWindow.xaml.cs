@@ -38,8 +38,9 @@ namespace Valrivan.ZenlaLia.Controls
 
         void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            // Collapses the control itself; NotificationVisibility keeps its current value.
-            Visibility = Visibility.Collapsed;
+            // Collapses the banner through NotificationVisibility, so showing it again arms the
+            // timer.
+            NotificationVisibility = Visibility.Collapsed;
         }
 
         public string Title

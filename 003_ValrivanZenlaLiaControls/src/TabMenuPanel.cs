@@ -91,10 +91,8 @@ namespace Valrivan.ZenlaLia.Controls
                             if (item.Equals(model))
                             {
                                 this.Items.MoveCurrentTo(item);
-                                // Returns without calling base.OnItemsChanged when a match is
-                                // found; base is called only when no item matched or the add was
-                                // empty.
-                                return;
+                                // base.OnItemsChanged still runs for every add, below.
+                                break;
                             }
                         }
                     }
