@@ -309,7 +309,9 @@ namespace Valrivan.ZenlaLia.DM_Lite
 
                 BackgroundColor = new CefColor(255, 51, 51, 51),
 
-                RemoteDebuggingPort = 8088,               
+                // Production opens no remote debugging port (0 turns it off); other environments keep
+                // 8088 for the Shift+F11 debugging window.
+                RemoteDebuggingPort = "prod".Equals(ConfigurationManager.AppSettings["environment"], StringComparison.OrdinalIgnoreCase) ? 0 : 8088,
             };
             try
             {

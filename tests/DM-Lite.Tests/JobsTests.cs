@@ -83,10 +83,11 @@ namespace DMLite.Tests
         {
             using (var log = new LogCapture())
             {
+                Func<int> resolved = () => log.Events().Count(e => e.LoggerName == typeof(PipeService).FullName && e.RenderedMessage.EndsWith("PipeService.ResolveIPCMessage") && e.RenderedMessage.StartsWith("Exiting"));
                 SendToPipe("not json");
                 Assert.True(WaitFor(() => log.Has("receive message: not json"), 15));
                 SendToPipe("{\"messagetype\":0}");
-                Assert.True(WaitFor(() => log.Events().Count(e => e.LoggerName == typeof(PipeService).FullName && e.RenderedMessage.EndsWith("PipeService.ResolveIPCMessage") && e.RenderedMessage.StartsWith("Exiting")) == 2, 15));
+                Assert.True(WaitFor(() => resolved() == 2, 15));
                 var events = log.Events();
                 // The malformed message: logged with its Json exception, then reported, on its thread.
                 var bad = events.FindIndex(e => e.RenderedMessage == "cannot resolve message: not json");
@@ -98,6 +99,10 @@ namespace DMLite.Tests
                 // The next one is read and its JSON parses: the only Json exception is the first one's.
                 Assert.Contains(events, e => e.RenderedMessage == "receive message: {\"messagetype\":0}");
                 Assert.Single(events, e => e.LoggerName == typeof(PipeService).FullName && e.RenderedMessage.Contains("Newtonsoft.Json."));
+                // A client that writes nothing asks for nothing: no message is acted on, no error.
+                SendToPipe("");
+                Assert.True(WaitFor(() => resolved() == 3, 15));
+                Assert.DoesNotContain(log.Events(), e => e.RenderedMessage == "cannot resolve message: ");
             }
         }
 

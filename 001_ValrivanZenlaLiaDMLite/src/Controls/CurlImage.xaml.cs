@@ -51,8 +51,8 @@ namespace Valrivan.ZenlaLia.DM_Lite.Controls
 
         private void QueryImage(string imageUrl)
         {
-            // Each change of Source starts its own download with no cancellation, so an earlier,
-            // slower request can finish last and overwrite a newer picture.
+            // Each change of Source starts its own download with no cancellation; an earlier,
+            // slower request that finishes last is not shown, as Source no longer names it.
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 string base64 = string.Empty;
@@ -64,7 +64,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Controls
                     // Runs on a thread-pool thread; blocking on Result here keeps the UI thread
                     // free, and any download failure surfaces as an exception caught below, so the
                     // image simply stays unchanged.
-                    this.SetSourceToImage(base64);
+                    this.SetSourceToImage(imageUrl, base64);
                 }
                 catch (Exception ex)
                 {
@@ -73,7 +73,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Controls
             });
         }
 
-        private void SetSourceToImage(string imageBase64)
+        private void SetSourceToImage(string imageUrl, string imageBase64)
         {
             // The download finishes off the UI thread, so the Image control must only be touched
             // through the dispatcher.
@@ -81,8 +81,8 @@ namespace Valrivan.ZenlaLia.DM_Lite.Controls
                 try
                 {
                     // An empty result leaves whatever image was shown before in place rather than
-                    // clearing it.
-                    if (string.IsNullOrWhiteSpace(imageBase64))
+                    // clearing it, and so does the download of a Source that has since changed.
+                    if (string.IsNullOrWhiteSpace(imageBase64) || imageUrl != this.Source)
                     {
                         return;
                     }

@@ -300,16 +300,24 @@ namespace Valrivan.ZenlaLia.DM_Lite.Controls
                     var protocal = uri.Scheme;  //https
                     var domainUrl = string.Format("{0}://.{1}", protocal, domain);
 
+                    // The callback can run before GetGlobal has returned and set cookieManager.
+                    var manager = cookieManager ?? CefCookieManager.GetGlobal(null);
+
                     var localPortCookie = new CefCookie();
                     localPortCookie.Name = "localPort";
                     localPortCookie.Value = this._userSettingsService.UserSettings.LocalPort.ToString();
-                    cookieManager.SetCookie(domainUrl, localPortCookie, null);
+                    manager.SetCookie(domainUrl, localPortCookie, null);
 
-                    var localTokenCookie = new CefCookie();
-                    localTokenCookie.Name = "localToken";
-                    localTokenCookie.Value = this._userSettingsService.UserSettings.LocalToken;
-                    localTokenCookie.HttpOnly = true;
-                    cookieManager.SetCookie(domainUrl, localTokenCookie, null);
+                    // The token goes only to the app's own site, the domain of indexUrl.
+                    var indexUrl = MemoryCacheService.Instance.ReadSetting(MemoryCacheService.IndexUrlKey) as string;
+                    if (indexUrl != null && domain.Equals(Valrivan.ZenlaLia.Utils.Net.GetDomain.GetDomainFromUrl(indexUrl), StringComparison.OrdinalIgnoreCase))
+                    {
+                        var localTokenCookie = new CefCookie();
+                        localTokenCookie.Name = "localToken";
+                        localTokenCookie.Value = this._userSettingsService.UserSettings.LocalToken;
+                        localTokenCookie.HttpOnly = true;
+                        manager.SetCookie(domainUrl, localTokenCookie, null);
+                    }
                 }
                 catch (Exception ex)
                 {

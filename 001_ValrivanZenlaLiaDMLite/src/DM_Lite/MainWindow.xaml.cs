@@ -441,7 +441,9 @@ namespace DM_Lite
         private string UrlWithTerminal(string url)
         {
             UriBuilder uriBuilder = new UriBuilder(url);
-            uriBuilder.Query = string.Format("{0}={1}", "terminal", "dm_client");
+            // The parameter is added to the query the URL already has (Query starts with "?").
+            var query = uriBuilder.Query.TrimStart('?');
+            uriBuilder.Query = string.Format("{0}{1}={2}", query.Length > 0 ? query + "&" : "", "terminal", "dm_client");
             return uriBuilder.ToString();
         }
 

@@ -194,22 +194,24 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
         {
             try
             {
-                var log = new System.Diagnostics.EventLog();
-                log.Log = "Application";
+                using (var log = new System.Diagnostics.EventLog())
+                {
+                    log.Log = "Application";
 
-                // An entry is kept only when all three hold: its source is in _eventSources, its
-                // message contains one of _messageKeywords, and it is an Error or Warning; source
-                // and message are compared in lower case, with null treated as empty.
-                var filterLogs = log.Entries.Cast<EventLogEntry>()
-                    .Where(x => _eventSources.Contains((x.Source ?? string.Empty).Trim().ToLower())
-                        && _messageKeywords.Any(keyword => (x.Message ?? string.Empty).ToLower().Contains(keyword))
-                        && (x.EntryType == EventLogEntryType.Error || x.EntryType == EventLogEntryType.Warning)
-                    )
-                    .OrderByDescending(x => x.TimeGenerated);
+                    // An entry is kept only when all three hold: its source is in _eventSources, its
+                    // message contains one of _messageKeywords, and it is an Error or Warning; source
+                    // and message are compared in lower case, with null treated as empty.
+                    var filterLogs = log.Entries.Cast<EventLogEntry>()
+                        .Where(x => _eventSources.Contains((x.Source ?? string.Empty).Trim().ToLower())
+                            && _messageKeywords.Any(keyword => (x.Message ?? string.Empty).ToLower().Contains(keyword))
+                            && (x.EntryType == EventLogEntryType.Error || x.EntryType == EventLogEntryType.Warning)
+                        )
+                        .OrderByDescending(x => x.TimeGenerated);
 
-                // Materialised here so the event log entries are read inside the try, and errors
-                // are caught below instead of surfacing later in the caller.
-                return filterLogs.ToArray();
+                    // Materialised here so the event log entries are read inside the try, and errors
+                    // are caught below instead of surfacing later in the caller.
+                    return filterLogs.ToArray();
+                }
             }
             catch (Exception ex)
             {

@@ -76,7 +76,6 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
         {
             _logger.LogMethodEnter();
             SeasideResearch.LibCurlNet.Curl.GlobalInit((int)CURLinitFlag.CURL_GLOBAL_ALL);
-            _isInited = true;
             _errTimer = new Timer(10000);
             _errTimer.Elapsed += ErrTimer_Elapsed;
 
@@ -106,6 +105,8 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
             string logAppender = (_memoryCacheService.ReadSetting("Log4netAppenderKey") ?? "RollingLogFileAppender").ToString();
             var appender = ((Hierarchy)LogManager.GetRepository()).Root.Appenders.OfType<FileAppender>().FirstOrDefault(x => logAppender.Equals(x.Name, StringComparison.OrdinalIgnoreCase));
             _log4netFileAppenderAdapter = new Log4netFileAppenderAdapter(appender);
+            // Set last: Initialize skips the lock once it is set, so the fields above must be ready.
+            _isInited = true;
             _logger.LogMethodExit();
         }
 
@@ -184,7 +185,8 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
         public byte[] GetBytesFromGzipUrl(string jsonGzipUrl)
         {
             var proxyInfo = UserSettingsService.Instance.UserSettings.ProxyInfo;
-            var proxyType = proxyInfo.ProxyType;
+            // No proxy info is a direct connection, as InitInternal configures it.
+            var proxyType = proxyInfo == null ? ProxyType.None : proxyInfo.ProxyType;
             if (proxyType == ProxyType.None)
             {
                 return GetBytesFromGzipUrlWithoutProxy(jsonGzipUrl);
@@ -266,7 +268,15 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
 
                 foreach (var item in pendingErrors)
                 {
-                    PublishErrorLog(item.Value);
+                    // One error that fails to publish does not drop the rest of the batch.
+                    try
+                    {
+                        PublishErrorLog(item.Value);
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.LogMethodException(e);
+                    }
                 }
             }
             catch (Exception e)
@@ -401,7 +411,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                         return result;
                     }
 
-                    string postData = "grant_type=password&username=" + secureStringHelper.ToInsecureString(userSS) + "&password=" + secureStringHelper.ToInsecureString(pwdSS);
+                    string postData = "grant_type=password&username=" + Uri.EscapeDataString(secureStringHelper.ToInsecureString(userSS)) + "&password=" + Uri.EscapeDataString(secureStringHelper.ToInsecureString(pwdSS));
                     var response = Curl.PostData(siteUrl, postData, 20);
                     result = JsonConvert.DeserializeObject<TokenResponseModel>(response.Result);
 

@@ -515,9 +515,9 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
         }
         private CefV8Value[] GetValidExecBrowserFuncArgs(IList<CefV8Value> args)
         {
-            // count holds the index of the last defined argument, not a length, which is why the
-            // return adds one.
-            var count = 0;
+            // count holds the index of the last defined argument (-1 when none is), not a length,
+            // which is why the return adds one.
+            var count = -1;
             for (int i = args.Count - 1; i >= 0; i--)
             {
                 if (!args[i].IsUndefined)

@@ -53,14 +53,14 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
 
         public object ReadSetting(string key)
         {
-            // The check and the read are two steps, so a remove between them could make the
-            // indexer throw KeyNotFoundException.
-            if(!_settings.ContainsKey(key))
+            // One step, so a remove on another thread can't come between a check and the read.
+            object value;
+            if(!_settings.TryGetValue(key, out value))
             {
                 return null;
             }
 
-            return _settings[key];
+            return value;
         }
 
         public void AddUpdateSetting(string key, object value)

@@ -72,8 +72,14 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
             // Copies are zipped instead of the originals, because log4net may still hold the live
             // log file open.
             var tmpFilePaths = this.CopyFilesToTmp(_packageFilePaths);
-            IOHelper.ZipFiles(zipFilePath, CompressionOption.Normal, tmpFilePaths.ToArray());
-            this.RemoveTmpFiles(tmpFilePaths);
+            try
+            {
+                IOHelper.ZipFiles(zipFilePath, CompressionOption.Normal, tmpFilePaths.ToArray());
+            }
+            finally
+            {
+                this.RemoveTmpFiles(tmpFilePaths);
+            }
             _logger.LogMethodExit();
         }
 

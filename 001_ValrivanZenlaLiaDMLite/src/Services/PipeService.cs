@@ -98,6 +98,11 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
             {
                 _logger.LogMethodEnter();
                 var ipcMessage = JsonConvert.DeserializeObject<IPCMessage>(message);
+                // A client that wrote nothing (an empty or "null" message) asks for nothing.
+                if (ipcMessage == null)
+                {
+                    return;
+                }
                 // Message boxes and restarting the app need the UI thread. Exceptions thrown
                 // inside this lambda are not caught by the surrounding try.
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>

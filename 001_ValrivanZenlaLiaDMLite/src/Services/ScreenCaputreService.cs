@@ -241,11 +241,13 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                 var decodeWidth = size.Item2;
                 var decodeHeight = size.Item3;
 
-                System.Drawing.Bitmap bmpResource = ImageHelper.WpfBitmapSourceToBitmap(image);
-                System.Drawing.Bitmap resized = ImageHelper.ResizeImage(bmpResource, decodeWidth, decodeHeight);
-                // Like ToImageBase64, an exception yields an empty string rather than propagating.
-                base64 = ImageHelper.BitmapToPngBase64(resized);
-                return base64;
+                using (System.Drawing.Bitmap bmpResource = ImageHelper.WpfBitmapSourceToBitmap(image))
+                using (System.Drawing.Bitmap resized = ImageHelper.ResizeImage(bmpResource, decodeWidth, decodeHeight))
+                {
+                    // Like ToImageBase64, an exception yields an empty string rather than propagating.
+                    base64 = ImageHelper.BitmapToPngBase64(resized);
+                    return base64;
+                }
             }
             catch (Exception ex)
             {

@@ -67,10 +67,17 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
             bool isMutexOwner = false;
             try
             {
-                // The timeout is taken as seconds, not milliseconds, so the default of 500 waits
-                // more than eight minutes. If the wait times out, the file is still read without
-                // the lock and the release is skipped.
-                isMutexOwner = _mutex.WaitOne(TimeSpan.FromSeconds(timeout));
+                // The timeout is in milliseconds. If the wait times out, the file is still read
+                // without the lock and the release is skipped.
+                try
+                {
+                    isMutexOwner = _mutex.WaitOne(TimeSpan.FromMilliseconds(timeout));
+                }
+                catch (AbandonedMutexException)
+                {
+                    // An instance exited holding it: this thread owns it now and must release it.
+                    isMutexOwner = true;
+                }
 
                 if (File.Exists(_filePath))
                 {
@@ -107,7 +114,14 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
             {
                 // As in Get, a timed-out wait still goes on to read, modify and write the file,
                 // only without holding the lock.
-                isMutexOwner = _mutex.WaitOne(TimeSpan.FromSeconds(timeout));
+                try
+                {
+                    isMutexOwner = _mutex.WaitOne(TimeSpan.FromMilliseconds(timeout));
+                }
+                catch (AbandonedMutexException)
+                {
+                    isMutexOwner = true;
+                }
 
                 if (!Directory.Exists(_fileDir))
                 {
@@ -120,7 +134,8 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                 if (File.Exists(_filePath))
                 {
                     String json = File.ReadAllText(_filePath);
-                    keyValues = JsonConvert.DeserializeObject<Dictionary<String, String>>(json);
+                    // An empty or "null" file holds no keys yet.
+                    keyValues = JsonConvert.DeserializeObject<Dictionary<String, String>>(json) ?? new Dictionary<String, String>();
                 }
                 else
                 {

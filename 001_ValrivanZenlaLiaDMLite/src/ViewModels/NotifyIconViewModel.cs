@@ -371,8 +371,9 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
         private void SystemTrayWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Always restores the default icon, so the tray icon never stays hidden after blinking
-            // stops.
+            // stops; blinking starts again if the popup closed while the cancel was finishing.
             this.DirectIcon = this._defaultSystemTrayIcon;
+            this.CheckIfNeedBlinkTray();
         }
 
         /// <summary>
@@ -608,9 +609,9 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
                     //最多等待消息数量控制
                     if (this._pendingTrayMessageGroups.Count > this._trayMaxMessageCount)
                     {
-                        // ToList makes a copy first, because removing items from the collection
-                        // while enumerating it would throw.
-                        List<TrayMessageWrapper> deleteMessages = this._pendingTrayMessageGroups.Skip(this._trayMaxMessageCount).ToList();
+                        // The oldest groups, at the front, go. ToList makes a copy first, because
+                        // removing items from the collection while enumerating it would throw.
+                        List<TrayMessageWrapper> deleteMessages = this._pendingTrayMessageGroups.Take(this._pendingTrayMessageGroups.Count - this._trayMaxMessageCount).ToList();
                         foreach (TrayMessageWrapper deleteMessage in deleteMessages)
                         {
                             this._pendingTrayMessageGroups.Remove(deleteMessage);
@@ -743,10 +744,12 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
         {
             base.Cleanup();
 
-            // Only these two handlers are detached; the collection handler and the messenger
-            // registrations stay in place here.
+            // Only these handlers are detached; the collection handler and the messenger
+            // registrations stay in place here. The blink loop is cancelled and not restarted.
             if (this._systemTrayWorker != null)
             {
+                this._systemTrayWorker.RunWorkerCompleted -= this.SystemTrayWorker_RunWorkerCompleted;
+                this._systemTrayWorker.CancelAsync();
                 this._systemTrayWorker.Dispose();
                 this.PropertyChanged -= this.NotifyIconViewModel_PropertyChanged;
                 this.UserSettings.PropertyChanged -= this.UserSettings_PropertyChanged;

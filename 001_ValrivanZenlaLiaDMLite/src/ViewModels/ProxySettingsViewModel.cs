@@ -115,12 +115,15 @@ namespace Valrivan.ZenlaLia.DM_Lite.ViewModels
                 _logger.LogMethodEnter();
                 TakePassword(pwdWrapper);
                 // Null-to-null counts as equal, so nothing is saved; a null stored value with a
-                // non-null edit is unequal and the field copies below would throw on it, ending in
-                // the error box.
+                // non-null edit is unequal and gets a new stored instance for the copies below.
                 var oldProxyInfo = _userSettingsService.UserSettings.ProxyInfo;
                 var isEqual = AreaTwoProxyEqual(oldProxyInfo, ProxyInfo);
                 if (!isEqual)
                 {
+                    if (oldProxyInfo == null)
+                    {
+                        _userSettingsService.UserSettings.ProxyInfo = new ProxyInfo();
+                    }
                     // Fields are copied one by one onto the stored instance instead of replacing
                     // it, so other holders of that instance see the new values.
                     _userSettingsService.UserSettings.ProxyInfo.ProxyType = ProxyInfo.ProxyType;

@@ -33,7 +33,7 @@ namespace Valrivan.ZenlaLia.DM_Lite.Views
             // numbers above 65535 still pass.
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"^[0-9]{0,5}$");
             TextBox textBox = sender as TextBox;
-            e.Handled = !regex.IsMatch(textBox.Text + e.Text);
+            e.Handled = !regex.IsMatch(textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text));
         }
     }
 }
