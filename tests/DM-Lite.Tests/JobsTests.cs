@@ -43,7 +43,8 @@ namespace DMLite.Tests
             while (!File.Exists(Path.Combine(dir, "DM-Lite.sln"))) dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
             var exe = Directory.GetFiles(Path.Combine(dir, "stubs", "ErrorLogServer", "bin"), "ErrorLogServer.exe", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
             var output = Path.GetTempFileName();
-            var server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" 5080 \"{1}\"", exe, output)) { UseShellExecute = false, RedirectStandardOutput = true });
+            Func<Process> start = () => Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" 5080 \"{1}\"", exe, output)) { UseShellExecute = false, RedirectStandardOutput = true });
+            var server = start();
             try
             {
                 Assert.StartsWith("listening", server.StandardOutput.ReadLine());
@@ -56,6 +57,12 @@ namespace DMLite.Tests
                 Assert.Equal("DM-Lite_test", dto.ProductName);
                 Assert.Equal("jobs test description", dto.Description);
                 Assert.Equal(typeof(InvalidOperationException).FullName, dto.ExceptionType);
+                // A restarted server knows no token: the refused error is not taken as published.
+                server.Kill();
+                server.WaitForExit();
+                server = start();
+                Assert.StartsWith("listening", server.StandardOutput.ReadLine());
+                Assert.ThrowsAny<Exception>(() => HttpService.Instance.PublishErrorLog(dto));
             }
             finally
             {

@@ -306,6 +306,12 @@ namespace Valrivan.ZenlaLia.DM_Lite.Services
                 var response = _curlHttpService.PostJson(uri, headers, requestContentStr);
 
                 _logger.Log.InfoFormat("ResponseCode: {0}", response.ResponseCode);
+                // A refused error is not published: callers must not count it as sent.
+                var exception = GenerateErrorResponseException(response);
+                if (exception != null)
+                {
+                    throw exception;
+                }
             }
             finally
             {
